@@ -170,7 +170,7 @@ namespace MonitorManageStart
                     string[] subKeys = regKey.GetSubKeyNames();      //取得该项下所有子项的名称的序列，并传递给预定的数组  
                     foreach (string keyName in subKeys)
                     {
-                        if (keyName == "HwLcdEnhancement")
+                        if (string.Equals(keyName, "HwLcdEnhancement", StringComparison.OrdinalIgnoreCase))
                         {
                             hasItem = true;
                         }
