@@ -105,15 +105,15 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         return 0;
     }
     fwrite(text, 1, value - text, file);
-    if (!found && value > text && value[-1] != '\n')
-        fputc('\n', file);
-    if (!has_section)
-        fprintf(file, "[%.*s]\n", (int)(section_end - section), section);
-    if (!found)
-        fprintf(file, "%.*s=", (int)(key_end - key), key);
-    fprintf(file, "%.*s", (int)(val_end - val), val);
-    if (!found)
-        fputc('\n', file);
+    if (found) {
+        fprintf(file, "%.*s", (int)(val_end - val), val);
+    } else {
+        if (value > text && value[-1] != '\n')
+            fputc('\n', file);
+        if (!has_section)
+            fprintf(file, "[%.*s]\n", (int)(section_end - section), section);
+        fprintf(file, "%.*s=%.*s\n", (int)(key_end - key), key, (int)(val_end - val), val);
+    }
     fputs(value_end, file);
     fclose(file);
     free(text);
