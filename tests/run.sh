@@ -4,7 +4,7 @@
 set -u
 cd "$(dirname "$0")/.."
 dotnet build Program.slnx -nologo -v q || exit 1
-source=$PWD/002_MonitorManageStart/src/dorlara/MonitorManageStart
+source=$PWD/002_MonitorManageStart/src/MonitorManageStart
 unstall_exe=$PWD/001_MonitorManageUnstall/src/MonitorManageUnstall/bin/Debug/net48/MonitorManageUnstall.exe
 ini='C:\Program Files\HwLcdEnhancement\SetColor.ini'
 icc='C:\Program Files\HwLcdEnhancement\icc\'
