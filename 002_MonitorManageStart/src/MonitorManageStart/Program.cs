@@ -35,7 +35,7 @@ namespace MonitorManageStart
         static void Main(string[] args)
         {
             SetMouseRightMenuName setMouseRightMenuName = new SetMouseRightMenuName();
-            setMouseRightMenuName.MofifyMouseRightMenuName();  // 修改鼠标右键菜单项名称
+            setMouseRightMenuName.ModifyMouseRightMenuName();  // 修改鼠标右键菜单项名称
             SetColorDll();
         }
 
@@ -106,7 +106,7 @@ namespace MonitorManageStart
 
         public class SetMouseRightMenuName
         {
-            public void MofifyMouseRightMenuName()  
+            public void ModifyMouseRightMenuName()  
             {
                 string configPath = ConfigurationManager.AppSettings["StartUri"] + @"\Language.xml";
                 if (!File.Exists(configPath))
