@@ -124,10 +124,10 @@ namespace MonitorManageStart
                     {
                         if (!IsRegeditItemExist())
                             return;
-                        RegistryKey Hkm = Registry.ClassesRoot;
-                        RegistryKey regKey = Hkm.OpenSubKey("DesktopBackground\\Shell\\HwLcdEnhancement", true);
+                        RegistryKey Hkcr = Registry.ClassesRoot;
+                        RegistryKey regKey = Hkcr.OpenSubKey("DesktopBackground\\Shell\\HwLcdEnhancement", true);
                         regKey.SetValue("MUIVerb", xn.LastChild.InnerText);    // 与display属性对应桌面属性
-                        Hkm.Close();
+                        Hkcr.Close();
                         regKey.Close();
                         hasCurrentLanguage = true;
                         break;
@@ -136,11 +136,11 @@ namespace MonitorManageStart
 
                 if (!hasCurrentLanguage)   // 设置默认值
                 {
-                    RegistryKey Hkm = Registry.ClassesRoot;
-                    RegistryKey regKey = Hkm.OpenSubKey("DesktopBackground\\Shell\\HwLcdEnhancement", true);
+                    RegistryKey Hkcr = Registry.ClassesRoot;
+                    RegistryKey regKey = Hkcr.OpenSubKey("DesktopBackground\\Shell\\HwLcdEnhancement", true);
                     if (regKey != null)
                         regKey.SetValue("MUIVerb", "MonitorManage");    // 与display属性对应桌面属性
-                    Hkm.Close();
+                    Hkcr.Close();
                     if (regKey != null)
                         regKey.Close();
                 }
@@ -163,8 +163,8 @@ namespace MonitorManageStart
             private bool IsRegeditItemExist()
             {
                 bool hasItem = false;
-                RegistryKey Hkm = Registry.ClassesRoot;
-                RegistryKey regKey = Hkm.OpenSubKey("DesktopBackground\\Shell");
+                RegistryKey Hkcr = Registry.ClassesRoot;
+                RegistryKey regKey = Hkcr.OpenSubKey("DesktopBackground\\Shell");
                 if (regKey != null)
                 {
                     string[] subKeys = regKey.GetSubKeyNames();      //取得该项下所有子项的名称的序列，并传递给预定的数组  
@@ -177,7 +177,7 @@ namespace MonitorManageStart
                     }
                     regKey.Close();
                 }
-                Hkm.Close();
+                Hkcr.Close();
                 return hasItem;
             }
 
