@@ -53,11 +53,11 @@ int GetPanelVendor(void)
 }
 
 /* The path arrives as UTF-16 units; it is printed as UTF-8. */
-int InstallProfile(const uint16_t *cCimFilePath)
+int InstallProfile(const uint16_t *cIcmFilePath)
 {
     printf("InstallProfile ");
-    for (; *cCimFilePath; cCimFilePath++) {
-        unsigned unit = *cCimFilePath;
+    for (; *cIcmFilePath; cIcmFilePath++) {
+        unsigned unit = *cIcmFilePath;
         if (unit < 0x80)
             putchar(unit);
         else if (unit < 0x800)

@@ -30,7 +30,7 @@ namespace MonitorManageStart
         [DllImport("SetColorDll.dll", EntryPoint = "GetPanelVendor", CallingConvention = CallingConvention.Cdecl)]
         public static extern int GetPanelVendorProc();
         [DllImport("SetColorDll.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern unsafe int InstallProfile(char *cCimFilePath);
+        public static extern unsafe int InstallProfile(char *cIcmFilePath);
         
         static void Main(string[] args)
         {
@@ -96,9 +96,9 @@ namespace MonitorManageStart
                     cPath = ConfigurationManager.AppSettings["StartUri"] + @"\icc\" + sKeyName + @"_sRGB.icm";
 
                 //16 bits;
-                char* cCimFilePath = (char*)Marshal.StringToHGlobalUni(cPath).ToPointer();
+                char* cIcmFilePath = (char*)Marshal.StringToHGlobalUni(cPath).ToPointer();
                 if (File.Exists(cPath))
-                    InstallProfile(cCimFilePath);
+                    InstallProfile(cIcmFilePath);
             }
 
             ExitColorObject();
@@ -224,8 +224,8 @@ namespace MonitorManageStart
         {
             if (File.Exists(iniFilePath))
             {
-                long OpStation = WritePrivateProfileString(Section, Key, Value, iniFilePath);
-                if (OpStation == 0)
+                long OpStatus = WritePrivateProfileString(Section, Key, Value, iniFilePath);
+                if (OpStatus == 0)
                 {
                     return false;
                 }
